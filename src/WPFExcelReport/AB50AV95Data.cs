@@ -21,6 +21,10 @@ namespace WPFExcelReport
         //线程计数
         public int ThreadCount;
         /// <summary>
+        /// Label of the order currently being built, the prefix of trace messages; set in BuildABPOS.
+        /// </summary>
+        private string ABPOS = "";
+        /// <summary>
         /// 空白构造函数
         /// </summary>
         public AB50AV95Data()

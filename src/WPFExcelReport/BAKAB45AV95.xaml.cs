@@ -135,6 +135,7 @@ namespace WPFExcelReport
                 dwUIABPOS["ABPZUGET"] = "0";
                 dwUIABPOS["ABPART"] = this.txtArticle.Text.ToString().Trim();
                 string strWEBER = this.txtFACTORY.Text.ToString().Trim();
+                dwUIABPOS["LSNAME1"] = "";
                 if (strWEBER.Trim().Length > 0)
                 {
                     // The factory code is left-padded with zeros before it is stored in LSNAME1.

@@ -1,0 +1,7 @@
+namespace ReflectionStudio.Core.Events
+{
+    public enum StatusEventType
+    {
+        Information
+    }
+}
