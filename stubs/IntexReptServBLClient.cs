@@ -46,7 +46,24 @@ namespace WPFExcelReport
                 }
                 new SqliteDataAdapter(command).Fill(dsResult);
             }
-            return dsResult;
+            // Like the ERP's NUMBER, a column without a declared type that holds numbers or only
+            // nulls comes back as decimal, whatever its rows hold.
+            DataSet dsTyped = dsResult.Clone();
+            foreach (DataTable table in dsTyped.Tables)
+            {
+                foreach (DataColumn column in table.Columns)
+                {
+                    if (column.DataType == typeof(long) || column.DataType == typeof(double) || column.DataType == typeof(object))
+                    {
+                        column.DataType = typeof(decimal);
+                    }
+                }
+                foreach (DataRow row in dsResult.Tables[table.TableName].Rows)
+                {
+                    table.Rows.Add(row.ItemArray);
+                }
+            }
+            return dsTyped;
         }
     }
 }
