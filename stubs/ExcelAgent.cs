@@ -100,8 +100,9 @@ namespace ExcelX.ExcelLib
                 bool blank = true;
                 for (int col = colFrom; col <= colTo; col++)
                 {
-                    dataRow[col - colFrom] = CellText(source, row, col);
-                    blank = blank && CellText(source, row, col) == "";
+                    string text = CellText(source, row, col);
+                    dataRow[col - colFrom] = text;
+                    blank = blank && text == "";
                 }
                 if (!blank)
                 {
