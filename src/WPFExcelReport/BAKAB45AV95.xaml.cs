@@ -138,8 +138,9 @@ namespace WPFExcelReport
                 dwUIABPOS["LSNAME1"] = "";
                 if (strWEBER.Trim().Length > 0)
                 {
-                    // The factory code is left-padded with zeros before it is stored in LSNAME1.
-                    dwUIABPOS["LSNAME1"] = m_Data.Right(("000000" + strWEBER), 8);
+                    // The factory code is left-padded with zeros to eight characters before it is
+                    // stored in LSNAME1.
+                    dwUIABPOS["LSNAME1"] = m_Data.Right(("00000000" + strWEBER), 8);
                 }
                 setResult = m_Data.LoadABPOS(dwUIABPOS);
                 //先清除旧记录

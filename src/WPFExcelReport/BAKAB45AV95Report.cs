@@ -83,9 +83,8 @@ namespace WPFExcelReport
                     else 
                     {
                         // An existing ROWID resets the counter, so later blank ROWIDs continue
-                        // from it; a non-numeric or out-of-range value throws and ends the whole
-                        // fill via the catch.
-                        ROWID = Convert.ToInt16(rowID);
+                        // from it; a non-numeric value throws and ends the whole fill via the catch.
+                        ROWID = Convert.ToInt32(rowID);
                         rowID = ROWID.ToString();
                     }
                     VWORDERNUM =dw["VWORDERNUM"].ToString().Trim();
@@ -135,14 +134,11 @@ namespace WPFExcelReport
                                 }
                             }
                             dr["ROWID"] = rowID;
-                            // Merged rows are added only when GAPOS is empty; with a GAPOS set,
-                            // matched positions produce no output row.
-                            if(GAPOS == ""){
-                                dt.Rows.Add(dr);
-                            }
-                            // A fresh row per batch keeps each added row from being overwritten by
-                            // the next match.
+                            dt.Rows.Add(dr);
+                            // A fresh row per batch, again with the position's data, keeps each
+                            // added row from being overwritten by the next match.
                             dr = dt.NewRow();
+                            dr.ItemArray = dw.ItemArray;
                         }
                     }
                 }
@@ -174,8 +170,8 @@ namespace WPFExcelReport
             exAgent.strExcelFile = strExcelFile;
             // For creating or opening a new excel list.                                            
 
-            string strName = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString();
-            // Date parts are not zero-padded, so 2024-1-15 and 2024-11-5 both give "2024115".
+            // One file a day, named by its date, e.g. "20240115".
+            string strName = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString("00") + DateTime.Now.Day.ToString("00");
             autoPath = @"Planning\浆纱\" + strName + ".xls";
             // Sheet name is hour-minute, e.g. "9-5" for 09:05.
             strPath = DateTime.Now.Hour.ToString() + "-" + DateTime.Now.Minute.ToString();

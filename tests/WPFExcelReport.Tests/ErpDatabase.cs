@@ -138,7 +138,7 @@ namespace WPFExcelReport.Tests
             dwUIABPOS["ABPAUFPOS"] = pos.Length > 0 ? data.Right("000" + pos, 3) : "";
             dwUIABPOS["ABPZUGET"] = "0";
             dwUIABPOS["ABPART"] = article;
-            dwUIABPOS["LSNAME1"] = factory.Length > 0 ? data.Right("000000" + factory, 8) : "";
+            dwUIABPOS["LSNAME1"] = factory.Length > 0 ? data.Right("00000000" + factory, 8) : "";
             return dwUIABPOS;
         }
     }

@@ -31,7 +31,7 @@ namespace WPFExcelReport.Tests
             }
             Environment.CurrentDirectory = erp.Folder;
             dayFile = Path.Combine(erp.Folder, "C:", "intex.w", "Report", "Planning", "浆纱",
-                DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + ".xls");
+                DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString("00") + DateTime.Now.Day.ToString("00") + ".xls");
         }
 
         public void Dispose()
@@ -55,9 +55,10 @@ namespace WPFExcelReport.Tests
 
         /// <summary>
         /// Queries and enriches orders 01 (two yarn batches), 02 (one) and 06 (none), copies them
-        /// into the report's columns as GenerateReport does and writes the report.
+        /// into the report's columns as GenerateReport does and writes the report; GAPOS, when
+        /// given, names the yarn position of every row.
         /// </summary>
-        private ExcelAgent WriteReport(string PrintType)
+        private ExcelAgent WriteReport(string PrintType, string GAPOS = "")
         {
             INTEXDataSet setUI = new INTEXDataSet();
             BAKAB45AV95Data data = new BAKAB45AV95Data(erp.OracleDB, erp.Proxy, setUI);
@@ -78,6 +79,7 @@ namespace WPFExcelReport.Tests
                         dwANINFO[dwCol.ColumnName] = dwABPOS[dwCol.ColumnName.Trim()];
                     }
                 }
+                dwANINFO["GAPOS"] = GAPOS;
                 setANINFOR.Tables[0].Rows.Add(dwANINFO);
             }
             setANINFOR.Merge(setUI.Tables["GAAUF"]);
@@ -145,9 +147,27 @@ namespace WPFExcelReport.Tests
             Assert.Equal(new[] { "2", "02-000042-007", "01", "Y60.02.黑" }, rows[2]);
             Assert.Equal(new[] { "3", "06-000042-007", "", "" }, rows[3]);
             Assert.Null(sheet.GetRow(6));
+            // Every batch row keeps its order's data, such as the sales order.
             Assert.Equal("10-000100-001", sheet.GetRow(2).GetCell(3).StringCellValue);
+            Assert.Equal("10-000100-001", sheet.GetRow(3).GetCell(3).StringCellValue);
             Assert.False(Excel(agent).Visible);
             Assert.Empty(Excel(agent).PrintedFiles);
+        }
+
+        [Fact]
+        public void ARowWithAYarnPositionGetsOnlyThatBatch()
+        {
+            DateTime before = DateTime.Now;
+            WriteReport("JustExcel", "02");
+            DateTime after = DateTime.Now;
+
+            ISheet sheet = DayWorkbook().GetSheet(SheetName(before)) ?? DayWorkbook().GetSheet(SheetName(after));
+            string[][] rows = Enumerable.Range(2, 3).Select(r => new[] { 0, 8, 21, 22 }
+                .Select(c => sheet.GetRow(r).GetCell(c).StringCellValue).ToArray()).ToArray();
+            Assert.Equal(new[] { "1", "01-000042-007", "02", "Y60.02.黑" }, rows[0]);
+            Assert.Equal(new[] { "2", "02-000042-007", "02", "" }, rows[1]);
+            Assert.Equal(new[] { "3", "06-000042-007", "02", "" }, rows[2]);
+            Assert.Null(sheet.GetRow(5));
         }
 
         [Fact]
