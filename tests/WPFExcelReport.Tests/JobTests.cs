@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using ReflectionStudio.Core.Database;
@@ -13,6 +14,17 @@ namespace WPFExcelReport.Tests
     {
         private readonly ErpDatabase erp = new ErpDatabase();
         private readonly INTEXDataSet setUI = new INTEXDataSet();
+
+        /// <summary>
+        /// Holds a job at its first trace line until every row is handed out, as a job on the ERP
+        /// takes far longer than a hand-out; else a quick first job could close the batch at 1/1.
+        /// </summary>
+        private class HoldJobs : TraceListener
+        {
+            public readonly ManualResetEvent HandedOut = new ManualResetEvent(false);
+            public override void Write(string message) { HandedOut.WaitOne(); }
+            public override void WriteLine(string message) { HandedOut.WaitOne(); }
+        }
 
         /// <summary>
         /// Queries as the query button does and hands each row to the background jobs as it does;
@@ -38,16 +50,21 @@ namespace WPFExcelReport.Tests
                 }
             };
             EventDispatcher.Instance.OnStatusChange += status;
+            HoldJobs hold = new HoldJobs();
+            Trace.Listeners.Add(hold);
             try
             {
                 foreach (DataRow dr in setUI.ABPOS.Rows)
                 {
                     EventDispatcher.Instance.RaiseUIMessage("BAKAB45AV95Data", dr, erp.OracleDB, erp.Proxy, setUI);
                 }
+                hold.HandedOut.Set();
                 Assert.True(finished.WaitOne(TimeSpan.FromSeconds(60)));
             }
             finally
             {
+                hold.HandedOut.Set();
+                Trace.Listeners.Remove(hold);
                 EventDispatcher.Instance.OnStatusChange -= status;
             }
             return messages;
