@@ -343,7 +343,7 @@ namespace WPFExcelReport
                             // amount.
                             if ((strFQuantityorig - strFmatorder - fqQuantity) > 0)
                             {
-                                strInfo = strInfo + strQUA + "待料@" + ((decimal)(strFQuantityorig - strFmatorder - fqQuantity)).ToString() + "kg;";
+                                strInfo = strInfo + strQUA + "待料@" + (strFQuantityorig - strFmatorder - fqQuantity).ToString() + "kg;";
                             }
                             else
                             {

@@ -133,8 +133,8 @@ namespace WPFExcelReport
                 }
 
                 dwUIABPOS["ABPZUGET"] = "0";
-                dwUIABPOS["ABPART"] = this.txtArticle.Text.ToString().Trim();
-                string strWEBER = this.txtFACTORY.Text.ToString().Trim();
+                dwUIABPOS["ABPART"] = this.txtArticle.Text.Trim();
+                string strWEBER = this.txtFACTORY.Text.Trim();
                 dwUIABPOS["LSNAME1"] = "";
                 if (strWEBER.Trim().Length > 0)
                 {
@@ -250,7 +250,7 @@ namespace WPFExcelReport
 
                     // A report row is matched by VWORDERNUM; if several already match, the last
                     // one is updated.
-                    var ABPOSResult = from DataRow dwExist in setANINFOR.Tables[0].AsEnumerable().Cast<DataRow>()
+                    var ABPOSResult = from dwExist in setANINFOR.Tables[0].AsEnumerable()
                                       where dwExist["VWORDERNUM"].ToString() == wVWORDERNUM
                                       select dwExist;
                     if (ABPOSResult.Count() > 0)
@@ -315,7 +315,7 @@ namespace WPFExcelReport
 
         }
 
-        #region 事件处理函数 split by 特征结构
+        #region 事件处理函数
 
         /// <summary>
         /// 列表项选择改变的处理
