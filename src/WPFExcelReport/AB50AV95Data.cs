@@ -468,16 +468,10 @@ namespace WPFExcelReport
                 DataSet setResult = new DataSet();
 
 
-                string pABPOS = dwUIABPOS["ABPAUFKRS"].ToString() + "." + dwUIABPOS["ABPAUFLFD"].ToString() +
-                        "." + dwUIABPOS["ABPAUFPOS"].ToString();
-
                 // ABPOS is the prefix for trace messages, e.g. "3: 01.000042.007" for job 3.
-                ABPOS = pABPOS;
+                ABPOS = dwUIABPOS["ABPAUFKRS"].ToString() + "." + dwUIABPOS["ABPAUFLFD"].ToString() +
+                        "." + dwUIABPOS["ABPAUFPOS"].ToString();
                 ABPOS = ThreadCount.ToString() + ": " + ABPOS;
-
-                string wARPYARN = "";
-                string wWEFTYARN = "";
-                string wNote = "";
 
                 // Each lookup fills its own column and catches its own errors, so one failure does
                 // not stop the next; their DataSet results are not used further.

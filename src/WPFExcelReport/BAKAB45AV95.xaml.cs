@@ -193,8 +193,7 @@ namespace WPFExcelReport
         {
             try
             {
-                string PrintType = "JustExcel";
-                GenerateReport(PrintType);
+                GenerateReport("JustExcel");
             }
             catch (Exception ee)
             {
@@ -208,8 +207,7 @@ namespace WPFExcelReport
         /// <param name="e"></param>
         private void btnPrint_Click(object sender, RoutedEventArgs e)
         {
-            string PrintType = "DirectPrint";
-            GenerateReport(PrintType);
+            GenerateReport("DirectPrint");
         }
         /// <summary>
         /// 预览操作
@@ -218,8 +216,7 @@ namespace WPFExcelReport
         /// <param name="e"></param>
         private void btnPrintPreview_Click(object sender, RoutedEventArgs e)
         {
-            string PrintType = "OpenExcel";
-            GenerateReport(PrintType);
+            GenerateReport("OpenExcel");
         }
         /// <summary>
         /// 组织打印

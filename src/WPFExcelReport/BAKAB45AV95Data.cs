@@ -243,8 +243,6 @@ namespace WPFExcelReport
         {
             DataSet dsTarget = base.GetVKPOS(dwABPOS);
             String ABAVKAUFTYP = "";
-            String columnName = "";
-            String VKPNEUDAT = "";
             if (dsTarget.Tables.Contains("ABAUFM"))
             {
                 foreach (DataRow dw in dsTarget.Tables["ABAUFM"].Rows)
@@ -451,7 +449,6 @@ namespace WPFExcelReport
             bfCadilac.OracleDB = OracleDB;
             DataSet dsTarget = new DataSet();
             DataSet dsSource = new DataSet();
-            DataTable dtSource = null;
             // The base query runs on a blank row that has the same columns but only the three
             // order keys. This keeps other field values of dwABPOS from affecting it. Dates are
             // written back to the real row below.
@@ -466,9 +463,6 @@ namespace WPFExcelReport
                 if (dsSource.Tables.Count > 0)
                 {
                     String ABPAUFART = "";
-                    String ABPAUFKRS = "";
-                    String ABPAUFLFD = "";
-                    String ABPAUFPOS = "";
                     // When several reserved rows have type "GP", the last one wins for both dates.
                     foreach (DataRow dw in dsSource.Tables["RESERVEDORDER"].Rows)
                     {
@@ -712,8 +706,6 @@ namespace WPFExcelReport
                 {
                     dtSource = dsSource.Tables[0];
                     dtSource.TableName = "ABFOLGE";
-                    string ABFRUECKDAT = "";
-                    string ABECKDATBIS = "";
                     // Only the ABFAFOLGE '010' step is read. With several matches, the last one
                     // sets JSACTDATE. ABFRUECKDAT must be numeric text, or the catch ends the
                     // method.
@@ -767,8 +759,6 @@ namespace WPFExcelReport
                     DivideBy10(dtSource, columnNames);
                     byte[] byteValue;
                     String VALUE;
-                    String BMBEMstr = "";
-                    String BMBEM = "";
                     double BEAMALENG = 0;
                     int BEAMCNT = 0;
                     foreach (DataRow dw in dtSource.Rows)
@@ -825,9 +815,6 @@ namespace WPFExcelReport
                 // Prefixes the worker number so that trace lines from parallel builds can be told
                 // apart.
                 ABPOS = ThreadCount.ToString() + ": " + ABPOS;
-                String WBAUFKRS = "";
-                String WBAUFLFD = "";
-                String WBAUFPOS = "";
                 // Order matters here. GetVKPOS fills the sales fields, GetBABST uses
                 // ABPSOLLMENGE1, and GetMATYARNINFO reads JSACTDATE, which must already hold a
                 // number.

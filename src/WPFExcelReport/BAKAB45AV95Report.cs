@@ -14,7 +14,6 @@ namespace WPFExcelReport
     /// </summary>
     public class BAKAB45AV95Report:BaseReport
     {
-        byte[] b;
         private string strCompany = "";
         private string strExcelFile = "";
         public BAKAB45AV95Report()
