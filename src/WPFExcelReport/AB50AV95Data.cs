@@ -283,8 +283,8 @@ namespace WPFExcelReport
                 int icount = 0; //计数
                 String strQUA = ""; //纱号,数量
                 String strInfo = "";
-                decimal strFQuantityorig = 0; //总需求量
-                decimal strFmatorder = 0; //已留位未发
+                decimal fQuantityorig = 0; //总需求量
+                decimal fMatorder = 0; //已留位未发
                 decimal fqQuantity = 0; //留位且已发
                 decimal fuQuantity = 0; //存放已消耗
                 if (setResult.Tables.Count > 0)
@@ -317,9 +317,9 @@ namespace WPFExcelReport
                         // A value that cannot be parsed as a decimal throws here. The catch then
                         // skips the rest of the method, so GWARPYARNINFO is not written for this
                         // position.
-                        strFQuantityorig = System.Convert.ToDecimal(strQUA);
+                        fQuantityorig = System.Convert.ToDecimal(strQUA);
                         strQUA = dw["GAKG3"].ToString().Trim(); //已留位未发
-                        strFmatorder = System.Convert.ToDecimal(strQUA);
+                        fMatorder = System.Convert.ToDecimal(strQUA);
                         strQUA = dw["GAKG5"].ToString().Trim(); //留位且已发
                         fqQuantity = System.Convert.ToDecimal(strQUA);
                         strQUA = dw["GAKG6"].ToString().Trim(); //存放已消耗
@@ -327,23 +327,23 @@ namespace WPFExcelReport
 
                         // Only yarns with total demand above the issued amount are listed; fully
                         // issued yarns appear only in the count.
-                        if (strFQuantityorig > fqQuantity)
+                        if (fQuantityorig > fqQuantity)
                         {
                             strQUA = "";
                             strQUA = strQUA + dw["GAART"].ToString().Trim() + ".";
                             strQUA = strQUA + dw["GAVAR"].ToString().Trim() + ".";
                             strQUA = strQUA + dw["GAFARBE"].ToString().Trim();
 
-                            strQUA = strQUA + "总需求" + strFQuantityorig.ToString() + "kg,";
-                            strQUA = strQUA + "已留位" + strFmatorder.ToString() + "kg,";
+                            strQUA = strQUA + "总需求" + fQuantityorig.ToString() + "kg,";
+                            strQUA = strQUA + "已留位" + fMatorder.ToString() + "kg,";
                             strQUA = strQUA + "已发纱" + fqQuantity.ToString() + "kg,";
                             strQUA = strQUA + "已消耗" + fuQuantity.ToString() + "kg.";
                             // Waiting = demand - reserved - issued. Example: 100 - 30 - 50 gives
                             // "待料@20kg". At zero or below, the yarn is listed without a waiting
                             // amount.
-                            if ((strFQuantityorig - strFmatorder - fqQuantity) > 0)
+                            if ((fQuantityorig - fMatorder - fqQuantity) > 0)
                             {
-                                strInfo = strInfo + strQUA + "待料@" + (strFQuantityorig - strFmatorder - fqQuantity).ToString() + "kg;";
+                                strInfo = strInfo + strQUA + "待料@" + (fQuantityorig - fMatorder - fqQuantity).ToString() + "kg;";
                             }
                             else
                             {

@@ -444,9 +444,9 @@ namespace WPFExcelReport
             , ref ArrayList listDIOrder, ref ArrayList listPROrder,
             string OrderNum = "")
         {
-            BaseFunction bfCadilac = new AB50AV95Data();
-            bfCadilac.proxy = proxy;
-            bfCadilac.OracleDB = OracleDB;
+            BaseFunction bfWorker = new AB50AV95Data();
+            bfWorker.proxy = proxy;
+            bfWorker.OracleDB = OracleDB;
             DataSet dsTarget = new DataSet();
             DataSet dsSource = new DataSet();
             // The base query runs on a blank row that has the same columns but only the three
@@ -653,13 +653,13 @@ namespace WPFExcelReport
                             // duplicate check is based on that row only. Without a guard of this
                             // kind, repeated calls would merge the same yarn rows into setUI
                             // again.
-                            IEnumerable<DataRow> drSetUited =
+                            IEnumerable<DataRow> drInSetUI =
                            from dwGAAUF in setUI.Tables["GAAUF"].AsEnumerable()
                            where dwGAAUF["ZUAUFNUM"].ToString() == ZUAUFNUM
                            select dwGAAUF;
                             // Count() is evaluated on every call. If matching rows already exist,
                             // the rows of this call are not added to setUI.
-                            if (drSetUited.Count() == 0)
+                            if (drInSetUI.Count() == 0)
                             {
                                 setUI.Merge(dsSource);
                             }

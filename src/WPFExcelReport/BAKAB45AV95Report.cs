@@ -53,7 +53,7 @@ namespace WPFExcelReport
 
         }
 
-        public void FillInExcelData(ArrayList columns, DataSet setSoruce, int xStart = 2, int yStart = 1)
+        public void FillInExcelData(ArrayList columns, DataSet setSource, int xStart = 2, int yStart = 1)
         {
             try
             {
@@ -63,8 +63,8 @@ namespace WPFExcelReport
                 DataTable dt_ABPOSAdd;
                 DataTable dt_GAAUFAdd;
 
-                dt_ABPOSAdd = setSoruce.Tables["ABPOS"];
-                dt_GAAUFAdd = setSoruce.Tables["GAAUF"];
+                dt_ABPOSAdd = setSource.Tables["ABPOS"];
+                dt_GAAUFAdd = setSource.Tables["GAAUF"];
 
                 DataTable dt = dt_ABPOSAdd.Clone();
                 DataRow dr = dt.NewRow();
